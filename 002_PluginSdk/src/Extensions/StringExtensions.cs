@@ -1,6 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 using System.Security;
+using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
@@ -26,6 +27,23 @@ namespace Plugin.Sdk.Extensions
                     // The cast throws if the root element does not match T's serialization.
                     return (T)xmlSerializer.Deserialize(xmlReader);
                 }
+            }
+        }
+
+        /// <summary>
+        /// XML that <see cref="GetObjectFromXml{T}"/> reads back, declared as UTF-8.
+        /// </summary>
+        public static string ToXml<T>(this T source) where T : class
+        {
+            var xmlSerializer = new XmlSerializer(typeof(T));
+            using (var stream = new MemoryStream())
+            {
+                using (var xmlWriter = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                {
+                    xmlSerializer.Serialize(xmlWriter, source);
+                }
+
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 

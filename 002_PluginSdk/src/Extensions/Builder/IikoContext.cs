@@ -9,6 +9,7 @@ using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.Exceptions;
+using IFrontPlugin = Plugin.Sdk.Interfaces.IFrontPlugin;
 
 namespace Plugin.Sdk.Extensions.Builder
 {
@@ -187,8 +188,8 @@ namespace Plugin.Sdk.Extensions.Builder
                     catch (AuthenticationException ex)
                     {
                         context.Resolve<Serilog.ILogger>().Error(ex, "Не удалось применить стандартные Credentials для плагина");
-                        // When both attempts fail, ICredentials resolves to null, so callers have
-                        // to handle null.
+                        // When both attempts fail, the delegate gives null, which Autofac refuses:
+                        // resolving ICredentials then throws DependencyResolutionException.
                         return default;
                     }
                 }

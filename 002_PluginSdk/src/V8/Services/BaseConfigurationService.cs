@@ -7,7 +7,7 @@ using System.Reactive.Subjects;
 using System.Text;
 using LazyCache;
 using Microsoft.Extensions.Caching.Memory;
-using Plugin.Sdk.V8.Extensions;
+using Plugin.Sdk.Extensions;
 using Plugin.Sdk.V8.Interfaces;
 using Resto.Front.Api;
 using Serilog;

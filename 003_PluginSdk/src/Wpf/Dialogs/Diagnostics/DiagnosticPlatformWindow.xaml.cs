@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Models;
-using Plugin.Sdk.Wpf.ViewModels;
+using Plugin.Sdk.V8.Wpf.ViewModels;
 using ReactiveUI;
 using Splat;
 
@@ -71,7 +71,7 @@ namespace Plugin.Sdk.Wpf.Dialogs.Diagnostics
             // no locator or ResourceService is registered, the step is skipped and default styles
             // stay.
             var resolver = Locator.Current;
-            var service = resolver?.GetService<Services.ResourceService>();
+            var service = resolver?.GetService<Plugin.Sdk.V8.Wpf.Services.ResourceService>();
             service?.SetTheme(Resources);
         }
 

@@ -8,11 +8,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Models;
-using Plugin.Sdk.Wpf.ViewModels;
+using Plugin.Sdk.V8.Wpf.ViewModels;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Serilog;
 using Splat;
+using ILogger = Serilog.ILogger;
 
 namespace Plugin.Sdk.Wpf.Dialogs.Diagnostics
 {
