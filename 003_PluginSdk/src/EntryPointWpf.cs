@@ -7,6 +7,9 @@ using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Extensions.Builder;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.LogEventSinks;
+using Plugin.Sdk.V8.Wpf.Dialogs.Notification;
+using Plugin.Sdk.V8.Wpf.Dialogs.Wait;
+using Plugin.Sdk.Wpf.Dialogs.Diagnostics;
 using ReactiveUI;
 using Serilog;
 using Splat;
@@ -36,8 +39,12 @@ namespace Plugin.Sdk
 			_container = builder.Build();
 			V8.Wpf.PluginContext.SetContainer(_container);
 
-			// RoutedViewHost finds the views of the SDK and of the plugin through Splat.
-			Locator.CurrentMutable.RegisterViewsForViewModels(typeof(EntryPointWpf<,>).Assembly);
+			// RoutedViewHost finds the views through Splat: the SDK's three dialog views are registered
+			// by name (AppRouter has no parameterless constructor and comes from the container),
+			// the plugin's own views through its assembly.
+			Locator.CurrentMutable.Register(() => new NotificationView(), typeof(IViewFor<NotificationViewModel>));
+			Locator.CurrentMutable.Register(() => new WaitView(), typeof(IViewFor<WaitViewModel>));
+			Locator.CurrentMutable.Register(() => new DiagnosticsView(), typeof(IViewFor<DiagnosticsViewModel>));
 			Locator.CurrentMutable.RegisterViewsForViewModels(GetType().Assembly);
 
 			foreach (var registration in _container.ComponentRegistry.Registrations
