@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
@@ -11,7 +12,7 @@ namespace Plugin.Sdk.V8.Wpf.Services;
 
 /// <summary>
 /// Collects keystrokes from attached windows and controls into BarcodeCode. Once 900 ms pass with
-/// no new keystroke, the whole buffer is published on BarcodeScanned and then cleared.
+/// no new keystroke, the whole buffer is published on BarcodeScanned and then taken out of it.
 /// </summary>
 internal class DialogNotifyService : IDialogNotifyService
 {
@@ -19,6 +20,7 @@ internal class DialogNotifyService : IDialogNotifyService
     private readonly Subject<KeyEventArgs> _keyDown;
     private readonly Subject<string> _barcodeScanned;
     private readonly Subject<string> _barcodeCodeSubject;
+    private readonly object _barcodeCodeLock = new object();
     private string _barcodeCode;
 
     public DialogNotifyService(ILogger logger)
@@ -36,10 +38,12 @@ internal class DialogNotifyService : IDialogNotifyService
         KeyDown.Subscribe(OnKeyDown);
         // Throttle passes on only the last value after 900 ms of quiet. Example: keys 1, 2, 3
         // arrive 50 ms apart, so the throttle sees "1", "12", "123" and emits only "123", 900 ms
-        // after the 3. Without an explicit scheduler, Throttle emits on a background thread, so
-        // BarcodeScanned subscribers are not on the UI thread.
+        // after the 3. Throttle emits on a background thread, so BarcodeScanned subscribers are not
+        // on the UI thread. ObserveOn takes OnBarcodeScanned out of Throttle's own lock, which a
+        // keystroke takes while it holds _barcodeCodeLock.
         _barcodeCodeSubject.AsObservable()
             .Throttle(TimeSpan.FromMilliseconds(900))
+            .ObserveOn(Scheduler.Default)
             .Subscribe(OnBarcodeScanned);
     }
 
@@ -214,10 +218,10 @@ internal class DialogNotifyService : IDialogNotifyService
                 return "-";
 
             case Key.Decimal:
-                return "^";
+                return ".";
 
             case Key.Divide:
-                return ":";
+                return "/";
 
             case Key.Oem1:
                 return ":";
@@ -264,8 +268,10 @@ internal class DialogNotifyService : IDialogNotifyService
     {
         // A missing KeyboardDevice is treated as no modifiers.
         string keyString = ConvertKeyToString(args.Key, args.KeyboardDevice?.Modifiers ?? ModifierKeys.None).ToLower().Replace("\n", string.Empty);
-        // Appending assigns through the setter, so each key restarts the throttle window.
-        BarcodeCode += keyString;
+        // Appending assigns through the setter, so each key restarts the throttle window. The lock
+        // keeps the append from interleaving with the clear after a scan.
+        lock (_barcodeCodeLock)
+            BarcodeCode += keyString;
     }
 
     private void OnBarcodeScanned(string value)
@@ -276,7 +282,9 @@ internal class DialogNotifyService : IDialogNotifyService
         {
             _logger.Information("Barcode scanned: {BarcodeCode}", value);
             _barcodeScanned.OnNext(value);
-            BarcodeCode = string.Empty;
+            // Keys typed after the throttle fired stay in the buffer and start the next scan.
+            lock (_barcodeCodeLock)
+                BarcodeCode = _barcodeCode.StartsWith(value, StringComparison.Ordinal) ? _barcodeCode.Substring(value.Length) : string.Empty;
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
+using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Enums;
 using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Models;
 using Plugin.Sdk.V8.Wpf.ViewModels;
 using ReactiveUI;
@@ -43,11 +44,13 @@ namespace Plugin.Sdk.Wpf.Dialogs.Diagnostics
             ContinueCommand = ReactiveCommand.CreateFromObservable(Continue);
 
             // Each run of the command replaces the list. An empty result keeps the loader showing,
-            // as the view treats "no items" the same as "still loading".
+            // as the view treats "no items" the same as "still loading"; a failed run shows its
+            // error as an item.
             _diagnosticsItems = DiagnosticCommand
+                .Merge(DiagnosticCommand.ThrownExceptions.Select(ex => new[] { new DiagnosticItem { Name = Title, Information = ex.Message, Status = DiagnosticsStatus.Error } }))
                 .ToProperty(this, x => x.DiagnosticsItems, scheduler: RxApp.MainThreadScheduler);
 
-            // Errors from either command go to ThrownExceptions and are only logged. Without these
+            // Errors from either command go to ThrownExceptions and are logged. Without these
             // subscriptions ReactiveUI would rethrow them on the scheduler.
             _disposables = new CompositeDisposable
             {
