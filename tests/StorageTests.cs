@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Handlers;
 using Plugin.Sdk.Services;
@@ -77,6 +78,10 @@ namespace Plugin.Sdk.Tests
             File.WriteAllText(service.BasePath, new TestConfig { Name = "base" }.ToXml());
             Assert.Equal("base", new TestConfigurationService(host).Get().Name);
             Assert.Equal("base", File.ReadAllText(service.ConfigPath).GetObjectFromXml<TestConfig>().Name);
+
+            // A subclass that converts to another format saves in it too, so its file loads back.
+            new TestConfigurationService(host, json: true).Save(new TestConfig { Name = "json" });
+            Assert.Equal("json", new TestConfigurationService(host, json: true).Get().Name);
         }
 
         public class TestConfig
@@ -85,7 +90,7 @@ namespace Plugin.Sdk.Tests
             public int Count { get; set; }
         }
 
-        private sealed class TestConfigurationService(TestHost host)
+        private sealed class TestConfigurationService(TestHost host, bool json = false)
             : BaseConfigurationService<TestConfig>(PluginContext.Integration, new SdkAppCache(TestHost.NewCache(), host.Logger), host.Logger)
         {
             public string ConfigPath => GetConfigFilePath();
@@ -95,6 +100,8 @@ namespace Plugin.Sdk.Tests
             protected override string ConfigFileName => "test_config.xml";
             protected override TestConfig GetDefaultConfig() => new TestConfig { Name = "default", Count = 1 };
             protected override string GetBaseConfigFilePath() => BasePath;
+            protected override string GetConfigAsString(TestConfig config) => json ? JsonConvert.SerializeObject(config) : base.GetConfigAsString(config);
+            protected override TestConfig GetConfigAsObject(string config) => json ? config.GetObjectFromJson<TestConfig>() : base.GetConfigAsObject(config);
         }
     }
 }

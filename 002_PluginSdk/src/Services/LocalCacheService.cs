@@ -12,7 +12,7 @@ namespace Plugin.Sdk.Services
     /// Persistent key-value cache in an embedded database. Each entry records when it was written,
     /// and entries older than a week are dropped when the database is initialized.
     /// </summary>
-    public class LocalCacheService : ILocalCacheService
+    public class LocalCacheService : ILocalCacheService, IDisposable
     {
         private readonly ILogger _logger;
         private LiteDatabase _liteDatabase;
@@ -35,6 +35,8 @@ namespace Plugin.Sdk.Services
                 }
                 
                 var dbPath = Path.Combine(path, "LocalCacheData.db");
+                // A repeated start releases the file held by the previous one.
+                _liteDatabase?.Dispose();
                 _liteDatabase = new LiteDatabase(dbPath);
                 _collection = _liteDatabase.GetCollection<CachedItem>("cache");
                 // Runs once at startup: anything written more than 7 days ago is deleted before
@@ -144,6 +146,14 @@ namespace Plugin.Sdk.Services
             {
                 _logger?.Error(ex, "[{Service}] При удалении данных из локального кэша по временному промежутку произошла ошибка: {ErrorMessage}", nameof(LocalCacheService), ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Releases the database file; the container calls this when the plugin stops.
+        /// </summary>
+        public void Dispose()
+        {
+            _liteDatabase?.Dispose();
         }
 
         private string GetCacheKey(string key, Guid id)

@@ -113,7 +113,7 @@ public abstract class BaseConfigurationService<TConfig> : IBaseConfigurationServ
     {
         try
         {
-            File.WriteAllText(GetConfigFilePath(), config.ToXml(), Encoding.UTF8);
+            File.WriteAllText(GetConfigFilePath(), GetConfigAsString(config), Encoding.UTF8);
             // Dropping the entry makes the next Get reload what was just written.
             _appCache.Remove(ConfigFileName);
 
