@@ -43,9 +43,10 @@ public abstract class RemoteConfigurationService<TConfig> : ConfigurationService
         try
         {
             base.Save(config);
-            // The upload is not awaited. Its failures are not caught here; only errors from the
-            // local save are.
-            Task.Run(async () => await _terminalService.UpdateConfigAsync(config));
+            // The upload is not awaited, so its failures are logged by the continuation; the catch
+            // below sees only errors from the local save.
+            Task.Run(async () => await _terminalService.UpdateConfigAsync(config))
+                .ContinueWith(task => Logger?.Error(task.Exception, task.Exception!.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (Exception ex)
         {
