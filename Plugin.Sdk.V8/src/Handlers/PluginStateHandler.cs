@@ -115,8 +115,8 @@ namespace Plugin.Sdk.Handlers
             try
             {
                 var path = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "plugin_state.xml");
-                var xmlFile = pluginState.ToXml();
-                File.WriteAllText(path, xmlFile, Encoding.UTF8);
+                var xml = pluginState.ToXml();
+                File.WriteAllText(path, xml, Encoding.UTF8);
             }
             catch (Exception e)
             {

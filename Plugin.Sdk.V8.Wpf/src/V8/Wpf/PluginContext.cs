@@ -10,8 +10,8 @@ public static class PluginContext
     /// Call this before any DialogService is constructed, because each service copies Container
     /// once, in its constructor.
     /// </summary>
-    public static void SetContainer(IContainer сontainer)
+    public static void SetContainer(IContainer container)
     {
-        Container = сontainer;
+        Container = container;
     }
 }

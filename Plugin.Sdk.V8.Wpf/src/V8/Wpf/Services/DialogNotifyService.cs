@@ -91,7 +91,7 @@ internal class DialogNotifyService : IDialogNotifyService
     /// </summary>
     private string ConvertKeyToString(System.Windows.Input.Key key, ModifierKeys modifierKeys)
     {
-        var keyStr = new KeyConverter();
+        var keyConverter = new KeyConverter();
     
         switch (key)
         {
@@ -99,114 +99,114 @@ internal class DialogNotifyService : IDialogNotifyService
                 return " ";
 
             case Key.D0:
-                return modifierKeys == ModifierKeys.Shift ? ")" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? ")" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D1:
-                return modifierKeys == ModifierKeys.Shift ? "!" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "!" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D2:
-                return modifierKeys == ModifierKeys.Shift ? "@" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "@" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D3:
-                return modifierKeys == ModifierKeys.Shift ? "#" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "#" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D4:
-                return modifierKeys == ModifierKeys.Shift ? "$" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "$" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D5:
-                return modifierKeys == ModifierKeys.Shift ? "%" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "%" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D6:
-                return modifierKeys == ModifierKeys.Shift ? "^" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "^" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D7:
-                return modifierKeys == ModifierKeys.Shift ? "&" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "&" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D8:
-                return modifierKeys == ModifierKeys.Shift ? "*" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "*" : keyConverter.ConvertToInvariantString(key);
 
             case Key.D9:
-                return modifierKeys == ModifierKeys.Shift ? "(" : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? "(" : keyConverter.ConvertToInvariantString(key);
 
             case Key.A:
                 // OnKeyDown lower-cases the result, so letters always reach the buffer in lower
                 // case whatever Shift does. Shifted symbols are unaffected.
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.B:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.C:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.D:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.E:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.F:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.G:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.H:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.I:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.J:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.K:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.L:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.M:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.N:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.O:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.P:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.Q:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.R:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.S:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.T:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.U:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.V:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.W:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.X:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.Y:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.Z:
-                return modifierKeys == ModifierKeys.Shift ? keyStr.ConvertToInvariantString(key).ToUpper() : keyStr.ConvertToInvariantString(key);
+                return modifierKeys == ModifierKeys.Shift ? keyConverter.ConvertToInvariantString(key).ToUpper() : keyConverter.ConvertToInvariantString(key);
 
             case Key.Multiply:
                 return "*";

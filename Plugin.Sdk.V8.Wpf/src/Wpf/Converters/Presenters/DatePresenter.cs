@@ -34,8 +34,8 @@ namespace Plugin.Sdk.Wpf.Converters.Presenters
         /// <summary>
         /// Конвертировать значение.
         /// </summary>
-        /// <param name="phone">Значение даты.</param>
-        public string? Convert(string? phone) => TryConvert(phone, typeof(string), null, out var result) ? (string)result : phone;
+        /// <param name="date">Значение даты.</param>
+        public string? Convert(string? date) => TryConvert(date, typeof(string), null, out var result) ? (string)result : date;
 
         /// <inheritdoc />
         public bool TryConvert(object? from, Type toType, object? conversionHint, out object result)

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Plugin.Sdk.Tests
 {
-    public class HostJobTests
+    public class HostRegistrationTests
     {
         [Fact]
         public void PluginStateHandler_SavesScreensAndReportsScreensAndOrders()
@@ -94,8 +94,8 @@ namespace Plugin.Sdk.Tests
         {
             using var host = new TestHost();
             using var container = host.Build(builder => builder
-                .AddAndRegisterWorkers(typeof(HostJobTests).Assembly, host.Subscription)
-                .AddAndRegisterHandlers(typeof(HostJobTests).Assembly, host.Subscription));
+                .AddAndRegisterWorkers(typeof(HostRegistrationTests).Assembly, host.Subscription)
+                .AddAndRegisterHandlers(typeof(HostRegistrationTests).Assembly, host.Subscription));
 
             var worker = container.Resolve<DisposableWorker>();
             var handler = container.Resolve<TestEventsHandler>();
@@ -116,8 +116,8 @@ namespace Plugin.Sdk.Tests
         {
             using var host = new TestHost();
             using var container = host.Build(builder => builder
-                .AddAndRegisterPaymentProcessors(typeof(HostJobTests).Assembly, host.Subscription)
-                .AddAndRegisterChequeTaskProcessor(typeof(HostJobTests).Assembly, host.Subscription));
+                .AddAndRegisterPaymentProcessors(typeof(HostRegistrationTests).Assembly, host.Subscription)
+                .AddAndRegisterChequeTaskProcessor(typeof(HostRegistrationTests).Assembly, host.Subscription));
 
             container.Resolve<TestPaymentProcessor>();
             container.Resolve<TestChequeTaskProcessor>();
