@@ -50,7 +50,7 @@ namespace Plugin.Sdk.Extensions
         public static T GetObjectFromJson<T>(this string source) where T : class
         {
             // Returns null when the JSON text is the literal null.
-            return (T)JsonConvert.DeserializeObject<T>(source);
+            return JsonConvert.DeserializeObject<T>(source);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Plugin.Sdk.Services
         {
             var sw = Stopwatch.StartNew();
             var cacheKey = GetCacheKey(key, id);
-            var objectId = new BsonValue(GetCacheKey(key, id));
+            var objectId = new BsonValue(cacheKey);
 
             try
             {
@@ -76,7 +76,7 @@ namespace Plugin.Sdk.Services
         {
             var sw = Stopwatch.StartNew();
             var cacheKey = GetCacheKey(key, id);
-            var objectId = new BsonValue(GetCacheKey(key, id));
+            var objectId = new BsonValue(cacheKey);
 
             try
             {
@@ -97,7 +97,7 @@ namespace Plugin.Sdk.Services
         {
             var sw = Stopwatch.StartNew();
             var cacheKey = GetCacheKey(key, id);
-            var objectId = new BsonValue(GetCacheKey(key, id));
+            var objectId = new BsonValue(cacheKey);
 
             try
             {

@@ -60,7 +60,7 @@ namespace Plugin.Sdk.Services
             var terminal = _operationService.GetHostTerminal();
             var meta = new Meta
             {
-                AtCreatedMillisecond = DateTime.Now.Ticks / 10000,
+                AtCreatedMillisecond = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond,
                 IikoTerminal = new IikoTerminalMeta
                 {
                     Id = terminal.Id,

@@ -60,7 +60,7 @@ public class LocalCacheService : ILocalCacheService
     {
         var sw = Stopwatch.StartNew();
         var cacheKey = GetCacheKey(key, id);
-        var keyBsonValue = new BsonValue(GetCacheKey(key, id));
+        var keyBsonValue = new BsonValue(cacheKey);
 
         try
         {
@@ -91,7 +91,7 @@ public class LocalCacheService : ILocalCacheService
     {
         var sw = Stopwatch.StartNew();
         var cacheKey = GetCacheKey(key, id);
-        var keyBsonValue = new BsonValue(GetCacheKey(key, id));
+        var keyBsonValue = new BsonValue(cacheKey);
         try
         {
             var result = _collection.FindById(keyBsonValue);
@@ -115,7 +115,7 @@ public class LocalCacheService : ILocalCacheService
     {
         var sw = Stopwatch.StartNew();
         var cacheKey = GetCacheKey(key, id);
-        var keyBsonValue = new BsonValue(GetCacheKey(key, id));
+        var keyBsonValue = new BsonValue(cacheKey);
         try
         {
             _collection.Delete(keyBsonValue);

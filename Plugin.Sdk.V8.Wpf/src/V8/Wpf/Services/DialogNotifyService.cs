@@ -89,7 +89,7 @@ internal class DialogNotifyService : IDialogNotifyService
     /// arrows, give an empty string and add nothing to the buffer. Only Shift on its own counts as
     /// shifted; Shift together with another modifier gives the unshifted character.
     /// </summary>
-    private string ConvertKeyToString(System.Windows.Input.Key key, ModifierKeys modifierKeys)
+    private string ConvertKeyToString(Key key, ModifierKeys modifierKeys)
     {
         var keyConverter = new KeyConverter();
     

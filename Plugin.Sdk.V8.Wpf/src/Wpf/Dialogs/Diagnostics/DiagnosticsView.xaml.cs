@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Models;
+using Plugin.Sdk.V8.Wpf.Services;
 using Plugin.Sdk.V8.Wpf.ViewModels;
 using ReactiveUI;
 using Splat;
@@ -70,9 +71,7 @@ namespace Plugin.Sdk.Wpf.Dialogs.Diagnostics
             // The theme is applied to this control's own Resources after InitializeComponent; when
             // no locator or ResourceService is registered, the step is skipped and default styles
             // stay.
-            var resolver = Locator.Current;
-            var service = resolver?.GetService<Plugin.Sdk.V8.Wpf.Services.ResourceService>();
-            service?.SetTheme(Resources);
+            Locator.Current?.GetService<ResourceService>()?.SetTheme(Resources);
         }
 
         /// <summary>
